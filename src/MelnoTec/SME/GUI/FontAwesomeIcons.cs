@@ -1,0 +1,17 @@
+namespace MelnoTec.SME.GUI
+{
+    internal static partial class FontAwesomeIcons
+    {
+        /// <summary>
+        /// Public mutable array field; entries can be replaced at runtime. Order is arbitrary, not
+        /// sorted by code.
+        /// </summary>
+        public static IconInfo[] Icons =
+        {
+            new IconInfo( 0xf03d, "video" ),
+            new IconInfo( 0xf18c, "acquisitions-incorporated" ),
+            new IconInfo( 0xf034, "adn" ),
+            new IconInfo( 0xf037, "align-center" ), 
+        };
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace RalroRex.Views
+{
+    public partial class ExtractionFolderView : UserControl
+    {
+        /// <summary>
+        /// Builds the view from the layout in the matching XAML file.
+        /// </summary>
+        public ExtractionFolderView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Diagnostics;
+using System.Windows.Controls;
+using System.Windows.Navigation;
+
+namespace RalroRex.Views
+{
+    public partial class ModeSelectionView : UserControl
+    {
+        /// <summary>
+        /// Builds the view from the layout in the matching XAML file.
+        /// </summary>
+        public ModeSelectionView()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Opens the link with the shell's default handler, and marking it handled stops the
+        /// control from navigating itself.
+        /// </summary>
+        private void HyperlinkClicked(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            e.Handled = true;
+        }
+    }
+}
