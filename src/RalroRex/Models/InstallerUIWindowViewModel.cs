@@ -3,6 +3,7 @@ using DevExpress.Mvvm;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
+using System.IO.Compression;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -1220,7 +1221,8 @@ namespace RalroRex.Models
         /// <summary>
         /// Finds where the portable ZIP embedded in the setup file begins, by searching the file
         /// for the ASCII bytes of ZipMarker. Sets m_portableZipPos to the offset of the first byte
-        /// after the marker, or to -1 when no marker is found or the file cannot be read.
+        /// after the marker, or to -1 when no marker is found, no valid ZIP follows it or the file
+        /// cannot be read.
         /// </summary>
         private void CheckPortableStatusBg()
         {
@@ -1251,7 +1253,10 @@ namespace RalroRex.Models
                             {
                                 if (buffer[i + j] != searchMarketBytes[j])
                                 {
-                                    i = i + j;
+                                    // The marker's first byte occurs nowhere else in it, so no
+                                    // match starts inside the matched part. The mismatching byte
+                                    // itself may start one, so it is tested next.
+                                    i = i + Math.Max(j - 1, 0);
                                     break;
                                 }
                             }
@@ -1303,6 +1308,7 @@ namespace RalroRex.Models
                     catch (Exception ex)
                     {
                         LogEvent("PortableCheckException: " + ex.Message, null);
+                        m_portableZipPos = -1;
                     }
                 }
             }
