@@ -51,7 +51,7 @@ namespace RalroRex.Views
             {
                 try
                 {
-                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                    Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
                 }
                 catch (Exception)
                 { }
