@@ -2,6 +2,7 @@
 // Burn does, keeps the variables, and raises the detect, plan and apply events on a thread of its
 // own, without installing anything. Its own variables:
 //   StandInRelatedBundleVersion=V  detect finds a related bundle of version V
+//   StandInPlanStatus=0x80070643   plan ends with this failure status
 //   StandInApplyStatus=0x80070643  apply ends with this failure status
 using System;
 using System.Collections.Concurrent;
@@ -100,8 +101,19 @@ namespace WixToolset.BootstrapperApplicationApi
         public void Plan(LaunchAction action, BundleScope plannedScope) => work.Add(() =>
         {
             Log(LogLevel.Standard, "Plan " + action);
-            application.OnPlanComplete(new PlanCompleteEventArgs());
+            application.OnPlanComplete(new PlanCompleteEventArgs { Status = GetStatusVariable("StandInPlanStatus") });
         });
+
+        /// <summary>
+        /// Reads a status variable, hexadecimal with 0x or decimal; 0 when it is not set.
+        /// </summary>
+        private int GetStatusVariable(string name)
+        {
+            var statusText = GetVariableString(name);
+            if (statusText.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
+                return unchecked((int)uint.Parse(statusText.Substring(2), NumberStyles.HexNumber));
+            return statusText.Length > 0 ? int.Parse(statusText) : 0;
+        }
 
         /// <summary>
         /// Runs each package of the bundle in four progress steps; a handler that sets Cancel ends
@@ -109,13 +121,7 @@ namespace WixToolset.BootstrapperApplicationApi
         /// </summary>
         public void Apply(IntPtr hwndParent) => work.Add(() =>
         {
-            var status = 0;
-            var statusText = GetVariableString("StandInApplyStatus");
-            if (statusText.StartsWith("0x", StringComparison.OrdinalIgnoreCase))
-                status = unchecked((int)uint.Parse(statusText.Substring(2), NumberStyles.HexNumber));
-            else if (statusText.Length > 0)
-                status = int.Parse(statusText);
-
+            var status = GetStatusVariable("StandInApplyStatus");
             application.OnApplyBegin(new ApplyBeginEventArgs());
             var packages = new BootstrapperApplicationData().Bundle.Packages.Keys;
             var done = 0;

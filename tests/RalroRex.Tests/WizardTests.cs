@@ -168,6 +168,13 @@ namespace RalroRex.Tests
             WaitFor(() => viewModel.View == ViewType.ErrorInstall);
             Assert.Contains("0x80070643", viewModel.ErrorMessage);
             Assert.True(viewModel.ShowShowLogButton);
+
+            viewModel = Start("StandInPlanStatus=0x80070643");
+            RunInstall(viewModel);
+            WaitFor(() => viewModel.View == ViewType.ErrorInstall);
+            Assert.Contains("0x80070643", viewModel.ErrorMessage);
+            viewModel = Start("-quiet", "StandInPlanStatus=0x80070643");
+            WaitFor(() => bootstrapper.Closed);
         }
 
         /// <summary>

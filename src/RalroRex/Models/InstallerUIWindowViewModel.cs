@@ -484,14 +484,20 @@ namespace RalroRex.Models
                 LogEvent("DetectComplete");
                 DetectComplete(s, ea);
             };
+            EventHandler<ApplyCompleteEventArgs> applyComplete = null;
             bootstrapper.PlanComplete += (d, ea) =>
             {
                 LogEvent("PlanComplete", ea);
                 // A negative status is a failed HRESULT. In that case the plan is not applied, so
-                // ApplyComplete does not follow.
+                // the engine sends no ApplyComplete, and the failure ends the run as a failed
+                // apply does.
                 if (ea.Status >= 0)
                 {
                     engine.Apply(interactionService.GetMainWindowHandle());
+                }
+                else
+                {
+                    applyComplete(d, new ApplyCompleteEventArgs { HResult = ea.Status, Status = ea.Status });
                 }
             };
 
@@ -577,7 +583,7 @@ namespace RalroRex.Models
             };
             // Passive and silent runs exit at once. Otherwise the last step becomes the cancel,
             // error or finish page, and that check runs in this order.
-            bootstrapper.ApplyComplete += (d, ea) =>
+            bootstrapper.ApplyComplete += applyComplete = (d, ea) =>
             {
                 LogEvent("ApplyComplete", ea);
 
