@@ -9,8 +9,8 @@ namespace MelnoTec.SME.GUI
         public static IconInfo[] Icons =
         {
             new IconInfo( 0xf03d, "video" ),
-            new IconInfo( 0xf18c, "acquisitions-incorporated" ),
-            new IconInfo( 0xf034, "adn" ),
+            new IconInfo( 0xf6af, "acquisitions-incorporated" ),
+            new IconInfo( 0xf170, "adn" ),
             new IconInfo( 0xf037, "align-center" ), 
         };
     }

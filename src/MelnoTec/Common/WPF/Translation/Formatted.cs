@@ -204,9 +204,9 @@ namespace MelnoTec.Common.WPF.Translation
         /// <param name="e">The event data describing what happened.</param>
         static void UpdateLinkClick(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // A new handler is added to the existing links, but the old one is never removed, so
-            // replacing the value leaves both attached.
+            // The new handler replaces the old one on the existing links.
             RoutedEventHandler handler = e.NewValue as RoutedEventHandler;
+            RoutedEventHandler oldHandler = e.OldValue as RoutedEventHandler;
             if (handler != null)
             {
                 Formatted formatted = d as Formatted;
@@ -219,6 +219,8 @@ namespace MelnoTec.Common.WPF.Translation
                         {
                             foreach (var hyperlink in hyperlinks)
                             {
+                                if (oldHandler != null)
+                                    hyperlink.Click -= oldHandler;
                                 hyperlink.Click += handler;
                             }
                         }

@@ -35,12 +35,12 @@ namespace MelnoTec.Common.WPF.Translation
             }
             set
             {
-                // Setting Context before Content translates the current Text, which may not be the
-                // source key yet.
                 m_Context = value;
 
-                // update the text because the context has changed
-                UpdateText(Text);
+                // update the text because the context has changed; the translation keeps its
+                // source key, and a Content set later uses this context
+                if (m_translation != null)
+                    m_translation.UpdateContext(value);
             }
         }
 
