@@ -137,8 +137,7 @@ namespace RalroRex.Models
         private readonly IBundleInfo _bundle;
         public InstallerUIWindowViewModel(InstallerUIBootstrapper bootstrapper, IEngine engine)
         {
-            var _bootstrapper = new BootstrapperApplicationData();
-            _bundle = _bootstrapper.Bundle;
+            _bundle = new BootstrapperApplicationData().Bundle;
 
             this.bootstrapper = bootstrapper;
             Engine = engine;
@@ -420,9 +419,7 @@ namespace RalroRex.Models
             bootstrapper.DetectBegin += (d, ea) =>
             {
                 LogEvent("DetectBegin", ea);
-                string workingText1 = tr._("Bereite Deinstallation vor");
-                string workingText2 = tr._("Bereite Installation vor");
-                CurrentAction = ea.RegistrationType == RegistrationType.Full ? workingText1 : workingText2;
+                CurrentAction = ea.RegistrationType == RegistrationType.Full ? tr._("Bereite Deinstallation vor") : tr._("Bereite Installation vor");
                 m_workMode = ea.RegistrationType == RegistrationType.Full ? WorkMode.Uninstall : WorkMode.Install;
                 interactionService.RunOnUIThread(() =>
                 {
@@ -1218,7 +1215,7 @@ namespace RalroRex.Models
             View = ViewType.Waiting;
             try
             {
-                await Task.Run(new Action(CheckPortableStatusBg));
+                await Task.Run(CheckPortableStatusBg);
             }
             finally { View = oldView; }
 
