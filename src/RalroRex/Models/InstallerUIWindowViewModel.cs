@@ -510,8 +510,8 @@ namespace RalroRex.Models
                 // indeterminate. Once the engine reports elevation, it shows the restore-point
                 // text once and stops. Any package or progress event clears IndeterminateProgress
                 // and ends the polling.
-                Action checkEval = null;
-                checkEval = () =>
+                Action checkElevated = null;
+                checkElevated = () =>
                 {
                     System.Threading.Thread.Sleep(200);
                     if (IndeterminateProgress)
@@ -526,11 +526,11 @@ namespace RalroRex.Models
                         }
                         else
                         {
-                            Task.Run(checkEval);
+                            Task.Run(checkElevated);
                         }
                     }
                 };
-                Task.Run(checkEval);
+                Task.Run(checkElevated);
             };
 
             bootstrapper.ExecutePackageBegin += (d, ea) =>
@@ -1231,7 +1231,7 @@ namespace RalroRex.Models
         {
             try
             {
-                var searchMarketBytes = Encoding.ASCII.GetBytes(ZipMarker);
+                var searchMarkerBytes = Encoding.ASCII.GetBytes(ZipMarker);
                 using (var fileStream = System.IO.File.OpenRead(Engine.GetVariableString("WixBundleSourceProcessPath")))
                 {
                     // The 8192-byte buffer is a sliding window. Each pass tests only the first
@@ -1240,8 +1240,8 @@ namespace RalroRex.Models
                     // pass, as long as it is shorter than 4096 bytes.
                     var buffer = new byte[8192];
                     long offset = 0;
-                    var readBytesTotal = fileStream.Read(buffer, 0, 8192);
-                    var markerLength = searchMarketBytes.Length;
+                    var readBytesTotal = fileStream.Read(buffer, 0, buffer.Length);
+                    var markerLength = searchMarkerBytes.Length;
                     long? markerPos = null;
                     do
                     {
@@ -1254,7 +1254,7 @@ namespace RalroRex.Models
                             int j;
                             for (j = 0; j < markerLength; j++)
                             {
-                                if (buffer[i + j] != searchMarketBytes[j])
+                                if (buffer[i + j] != searchMarkerBytes[j])
                                 {
                                     // The marker's first byte occurs nowhere else in it, so no
                                     // match starts inside the matched part. The mismatching byte
